@@ -64,9 +64,8 @@ namespace Launchpad
         /// </summary>
         public static void StartInstall()
         {
-            ProcessStartInfo info = new ProcessStartInfo("winget.exe", "install -e --id Python.Python.3.12 --scope user");
-            info.UseShellExecute = true;
-            Process.Start(info);
+            // Through the shell, as Process.Start does by default here, winget gets a console of its own.
+            Process.Start("winget.exe", "install -e --id Python.Python.3.12 --scope user");
         }
     }
 }

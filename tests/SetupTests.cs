@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
@@ -55,7 +56,7 @@ namespace Launchpad.Tests
                 XmlNodeList named = xaml.SelectNodes("//*[@x:Name='" + Elements[i, 0] + "']", space);
                 Assert.True(named.Count == 1, Elements[i, 0] + " stands " + named.Count + " times");
                 XmlElement element = (XmlElement)named[0];
-                string type = Elements[i, 1] == "Panel" && System.Array.IndexOf(Panels, element.LocalName) >= 0 ? "Panel" : element.LocalName;
+                string type = Elements[i, 1] == "Panel" && Array.IndexOf(Panels, element.LocalName) >= 0 ? "Panel" : element.LocalName;
                 Assert.Equal(Elements[i, 1], type);
                 found[Elements[i, 0]] = element;
             }
