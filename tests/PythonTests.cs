@@ -18,7 +18,7 @@ namespace Launchpad.Tests
         /// <summary>
         /// Registers a version for the current user, its interpreter in a folder of its own:
         /// named by WindowedExecutablePath when windowed, else found as pythonw.exe in the
-        /// folder. The file is made only when it exists.
+        /// folder. The file is made only when exists is true.
         /// </summary>
         string Register(string version, bool windowed, bool exists)
         {
