@@ -269,9 +269,9 @@ namespace Launchpad
 
             DeleteInstalled(Places.Folder, new HashSet<string>());
             if (File.Exists(FileList)) {File.Delete(FileList);}
-            if (removeData && Directory.Exists(Places.Data))
+            if (removeData && Directory.Exists(Places.Data) && IsOurData(Places.Data))
             {
-                if (IsOurData(Places.Data)) {Directory.Delete(Places.Data, true);}
+                Directory.Delete(Places.Data, true);
             }
             else if (Directory.Exists(Path.Combine(Places.Data, "아이콘")))
             {

@@ -218,7 +218,10 @@ namespace Launchpad
             {
                 await InBackground(delegate { Installer.Install(desktop, autoStart); });
                 ShowDone(run, desktop);
-                if (run) Process.Start(Choices.AppExe);
+                // The install is done by now, so a failed start is told apart from a failed install.
+                if (run)
+                    try { Process.Start(Choices.AppExe); }
+                    catch (Exception ex) { Fail("설치는 마쳤지만 프로그램을 열지 못했어요.\n" + ex.Message); }
             }
             catch (Exception ex)
             {
