@@ -16,7 +16,7 @@ namespace Launchpad
         {
             XmlDocument xml = new XmlDocument();
             xml.Load(svg);
-            DrawingImage image = new DrawingImage(Read((XmlElement)xml.DocumentElement));
+            DrawingImage image = new DrawingImage(Read(xml.DocumentElement));
             image.Freeze();
             return image;
         }
