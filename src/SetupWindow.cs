@@ -35,8 +35,8 @@ namespace Launchpad
         {
             return (T)window.FindName(name);
         }
-        // 실행 파일 안에 함께 들어 있는 자원.
 
+        // 실행 파일 안에 함께 들어 있는 자원.
         static Stream Embedded(string name)
         {
             // GetManifestResourceStream returns null when no resource has exactly this name.
